@@ -28,7 +28,6 @@ namespace PingMonitor
 		Timer timer = new Timer();
 		int[] failures = new int[5];
 		NotifyIcon tray = new NotifyIcon { Icon = SystemIcons.Application };
-		bool hidden;
 
 		public Form1()
 		{
@@ -61,7 +60,9 @@ namespace PingMonitor
 			ShowLog();
 			var autostart = new Timer { Interval = (int)autostartNumericUpDown.Value * 1000, Enabled = settings.AutostartCheck };
 			autostart.Tick += (sender, e) => { autostart.Stop(); if (!timer.Enabled) StartStop(); };
-			tray.Visible = hidden = settings.StartInTrayCheck;
+			// Start in tray: hide once shown, as Mono runs timers only for a loaded window.
+			if (tray.Visible = settings.StartInTrayCheck)
+				Shown += (sender, e) => Hide();
 			tray.DoubleClick += (sender, e) => Show();
 		}
 
@@ -186,15 +187,9 @@ namespace PingMonitor
 
 		void ShowLog()
 		{
-			logView.Clear();
-			logView.AppendText(string.Concat(log.SaveToList()).Replace("\n", Environment.NewLine));
-		}
-
-		protected override void SetVisibleCore(bool value)
-		{
-			// Start in tray hides the first Show.
-			base.SetVisibleCore(value && !hidden);
-			hidden = false;
+			logView.Text = string.Concat(log.SaveToList()).Replace("\n", Environment.NewLine);
+			logView.SelectionStart = logView.TextLength;
+			logView.ScrollToCaret();
 		}
 
 		protected override void OnFormClosing(FormClosingEventArgs e)

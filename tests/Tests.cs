@@ -13,6 +13,7 @@ public class Tests
 	static Form1 Open(int port)
 	{
 		File.Delete("PingMonitor.log");
+		File.Delete("PingMonitor.laststart.full.log");
 		using (var file = File.Create("PingMonitor.settings.xml"))
 			new XmlSerializer(typeof(Settings)).Serialize(file, new Settings { NodeTexts = { [0] = "127.0.0.1", [1] = "127.0.0.1" },
 				PortChecks = { [0] = true }, PortTexts = { [0] = port + "" }, PingChecks = { [1] = true },
@@ -34,6 +35,7 @@ public class Tests
 		listener.Stop();
 		File.WriteAllText("alert.sh", "#!/bin/sh\ntouch alert.ran");
 		System.Diagnostics.Process.Start("chmod", "+x alert.sh").WaitForExit();
+		File.Delete("alert.ran");
 		var smtp = SimpleSmtpServer.Start(port + 1);
 		var form = Open(port);
 		form.Check();
@@ -57,9 +59,9 @@ public class Tests
 	{
 		var form = Open(1);
 		form.Show();
-		Assert.False(form.Visible);
 		for (var end = DateTime.Now.AddSeconds(1.5); DateTime.Now < end; )
 			Application.DoEvents();
+		Assert.False(form.Visible);
 		Assert.Contains("ping OK", Log(form));
 		form.Show();
 		form.emailText.RemovePlaceholder();
