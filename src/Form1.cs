@@ -151,6 +151,7 @@ namespace PingMonitor
 				catch (Exception e) { Log("Program not started: " + e.Message, true); }
 			if (restored != "" && sendIfAviabilityRestoredCheck.Checked)
 				Mail("PingMonitor: restored", restored);
+			ShowLog();
 		}
 
 		static string Probe(Func<bool> test, string passed, string failed, ref bool up)
@@ -180,7 +181,6 @@ namespace PingMonitor
 		{
 			text = DateTime.Now + " " + text;
 			log.Add(text + "\n");
-			ShowLog();
 			if (logToFileCheck.Checked && (alert || !logOnlyAlertsCheck.Checked))
 				File.AppendAllText("PingMonitor.log", text + Environment.NewLine);
 		}
