@@ -52,6 +52,11 @@ namespace PingMonitor
 			base.OnCreateControl();
 			SetPlaceholder();
 		}
+		protected override void OnTextChanged(EventArgs e)
+		{
+			base.OnTextChanged(e);
+			isPlaceholder = false;
+		}
 		protected override void OnGotFocus(EventArgs e)
 		{
 			base.OnGotFocus(e);

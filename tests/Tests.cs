@@ -64,11 +64,10 @@ public class Tests
 		Assert.False(form.Visible);
 		Assert.Contains("ping OK", Log(form));
 		form.Show();
-		form.emailText.RemovePlaceholder();
-		form.emailText.Text = "b@example.org";
+		form.smtpUsernameText.Text = "u";
 		form.Close();
 		var next = new Form1();
-		Assert.Equal("b@example.org", next.emailText.Text);
+		Assert.Equal("u", next.smtpUsernameText.Text);
 		Assert.Equal(Log(form), Log(next));
 	}
 
